@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using Process = System.Diagnostics.Process;
+
+namespace BuildTeamTool
+{
+    public enum BuildType
+    {
+        CODE,
+        SCRIPT,
+        SHADER,
+        EXECUTION,
+        NULL
+    };
+
+    // ReSharper disable once InconsistentNaming
+    internal delegate void WriteLogsToFileDelegate(String file, String stringToAppend);
+
+    /// <summary>
+    /// Refreshes the current change and branch display.
+    /// </summary>
+    internal delegate void UpdateCurrentCLBranchDelagate();
+
+    internal delegate void UpdateTextBoxCallbackDelegate(String stringToAppend);
+
+    internal delegate void UpdateStatusDelegate(String toUpdate);
+
+    /// <summary>
+    /// When append is true the text is added to the existing description instead of replacing it.
+    /// </summary>
+    internal delegate void UpdateDescriptionDelegate(String toUpdate, bool append=false);
+
+    internal delegate void HideDelegate(Boolean isWindowVisible);
+
+    internal delegate void CloseWindow(object source);
+
+    internal delegate void UpdateOutputWindowStatusText(String updateMessage);
+
+    internal delegate void RemoveOutputWindowDelegate();
+
+    internal delegate void ClearContentsDelegate();
+
+    internal delegate void CloseOutputWindow();
+
+    internal delegate void UpdateMainWindowStatusText(String text);
+
+    /// <summary>
+    /// Returns the text now shown in the output window.
+    /// </summary>
+    internal delegate String GetCurrentTextfromOutputDelegate();
+
+    public interface ICompilingObject
+    {
+        Dictionary<String, String> OverrideEnvironment { get; set; }
+        String processName { get; set; }
+        /// <summary>
+        /// Relative cost of the process; how it is used is not shown here.
+        /// </summary>
+        int objectweight { get; set; }
+    }
+
+    public enum TabVisibility
+    {
+        VISIBLE,
+        HIDDEN
+    };
+
+    /// <summary>
+    /// Checked before a sync or checkout starts so that only one worker of each kind runs at a
+    /// time.
+    /// </summary>
+    public enum WorkerStatus
+    {
+        IDLE,
+        RUNNING
+    }
+}
