@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using RSG.Base.Configuration;
 using RSG.Editor.Controls;
 using RSG.Base.Logging;
 using RSG.Editor;

@@ -25,6 +25,27 @@ namespace BuildTeamTool
         public List<SyncButton> Buttons { get; set; }
     }
 
+    public class CheckoutColumn
+    {
+        [XmlAttribute("Name")]
+        public string Name { get; set; }
+
+        [XmlElement("Item")]
+        public List<ColumnItem> Items { get; set; }
+    }
+
+    public class ColumnItem
+    {
+        [XmlAttribute("Name")]
+        public string Name { get; set; }
+
+        /// <summary>
+        /// Each repeated Source element adds one location to check out.
+        /// </summary>
+        [XmlElement("Source")]
+        public List<string> Sources { get; set; }
+    }
+
     public class CheckoutTab
     {
         [XmlAttribute("Visibility")]
@@ -87,6 +108,15 @@ namespace BuildTeamTool
         public string Command { get; set; }
     }
 
+    public class CompilerColumn
+    {
+        [XmlAttribute("Name")]
+        public string Name { get; set; }
+
+        [XmlElement("Item")]
+        public List<CompilerItem> Items { get; set; }
+    }
+
     public class CompileConfiguration
     {
         [XmlElement("CodeProject")]
@@ -140,6 +170,18 @@ namespace BuildTeamTool
     #endregion
 
     #region Sync Tab Stuff
+    public class SyncButton
+    {
+        [XmlAttribute("Name")]
+        public string Name { get; set; }
+
+        /// <summary>
+        /// Each repeated Location element adds one path, which may hold $() tokens.
+        /// </summary>
+        [XmlElement("Location")]
+        public List<string> Location { get; set; }
+    }
+
     public class SyncData
     {
         /// <summary>
@@ -157,6 +199,32 @@ namespace BuildTeamTool
 
         [XmlElement("SyncDataOld")]
         public SyncData SyncDataOld { get; set; }
+    }
+    #endregion
+
+    #region Button Tab Stuff
+    public class ButtonTab
+    {
+        [XmlAttribute("Name")]
+        public string Name { get; set; }
+
+        [XmlAttribute("Visibility")]
+        public TabVisibility TabVisibility { get; set; }
+
+        [XmlElement("Button")]
+        public List<ButtonData> Buttons { get; set; }
+    }
+
+    public class ButtonData
+    {
+        [XmlAttribute("Name")]
+        public string Name { get; set; }
+
+        [XmlElement("Command")]
+        public string Command { get; set; }
+
+        [XmlElement("Args")]
+        public string Args { get; set; }
     }
     #endregion
 
