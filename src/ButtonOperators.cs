@@ -99,7 +99,7 @@ namespace BuildTeamTool
                         {
                             file.Write(SBText.ToString());
                         }
-                        System.Diagnostics.Process.Start(logdir);
+                        System.Diagnostics.Process.Start(new ProcessStartInfo(logdir) { UseShellExecute = true });
                     }
                 }
                 else
@@ -339,7 +339,7 @@ namespace BuildTeamTool
             Window Owner = Application.Current.MainWindow;
             if ((RsMessageBox.Show(Owner, "The Following Error(s) have been observed in the logs: \n" + SB + "\nWould you like to open the log directory?", "CompileError", MessageBoxButton.YesNo)) == MessageBoxResult.Yes)
             {
-                Process.Start(logDirectory);
+                Process.Start(new ProcessStartInfo(logDirectory) { UseShellExecute = true });
             }
         }
 
@@ -347,7 +347,7 @@ namespace BuildTeamTool
         {
             if ((RsMessageBox.Show(Application.Current.MainWindow, "The Following Error(s) have been observed in the logs: \n" + SB + "\nWould you like to open the log directory?", "CompileError", MessageBoxButton.YesNo)) == MessageBoxResult.Yes)
             {
-                Process.Start(logDirectory);
+                Process.Start(new ProcessStartInfo(logDirectory) { UseShellExecute = true });
             }
         }
 
