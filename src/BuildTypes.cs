@@ -61,6 +61,76 @@ namespace BuildTeamTool
         int objectweight { get; set; }
     }
 
+    /// <summary>
+    /// Common part of the compiling objects. Two objects are equal when they are of the same kind
+    /// and name, so an item picked twice is compiled once.
+    /// </summary>
+    public abstract class CompilingObject : ICompilingObject
+    {
+        public Dictionary<String, String> OverrideEnvironment { get; set; }
+        public String processName { get; set; }
+        public int objectweight { get; set; }
+
+        public override bool Equals(object obj)
+        {
+            return obj != null && obj.GetType() == GetType() && ((CompilingObject)obj).processName == processName;
+        }
+
+        public override int GetHashCode()
+        {
+            return (processName ?? "").GetHashCode();
+        }
+    }
+
+    /// <summary>
+    /// A code project built with Visual Studio, MSBuild or an override compiler.
+    /// </summary>
+    public class CompilerObject : CompilingObject
+    {
+        /// <summary>
+        /// "/Build" or "/Rebuild".
+        /// </summary>
+        public String compileType { get; set; }
+        public String Project { get; set; }
+        public String Config { get; set; }
+        public String Platform { get; set; }
+        public String OverrideCompilerExe { get; set; }
+    }
+
+    /// <summary>
+    /// A script project built with MSBuild.
+    /// </summary>
+    public class ScriptObject : CompilingObject
+    {
+        /// <summary>
+        /// "Build" or "Rebuild", the MSBuild target.
+        /// </summary>
+        public String compileType { get; set; }
+        public String Project { get; set; }
+        public String Config { get; set; }
+        public String Platform { get; set; }
+    }
+
+    /// <summary>
+    /// A shader project built by its batch file.
+    /// </summary>
+    public class ShaderObject : CompilingObject
+    {
+        /// <summary>
+        /// "rebuild" or "cleanbuild", the batch file's first argument.
+        /// </summary>
+        public String compileType { get; set; }
+        public String Project { get; set; }
+    }
+
+    /// <summary>
+    /// A command run through the command shell.
+    /// </summary>
+    public class ExecutionObject : CompilingObject
+    {
+        public String Command { get; set; }
+    }
+
     public enum TabVisibility
     {
         VISIBLE,

@@ -28,6 +28,7 @@ namespace BuildTeamTool
 
 		private System.Timers.Timer time;
 		private string outputupdatetext;
+		private readonly FileOperators fileOps = new FileOperators();
 
 
 		public OutputWindow(CompilerOperators compOpRef, string logFile)
@@ -35,6 +36,7 @@ namespace BuildTeamTool
 			this.InitializeComponent();
 			this.compops = compOpRef;
 			this.logfile = logFile;
+			this.Closed += this.window_Closed;
 			base.ShowMainMenu = false;
 			base.ShowToolBarTray = false;
 			base.CanCloseWindowWithButton = false;
@@ -118,7 +120,7 @@ namespace BuildTeamTool
 				int tryer = 0;
 				// This is a busy poll of up to 300 tries with no delay. If the file is still
 				// locked afterwards, the write is skipped without a message.
-				while (IsFileLocked(info))
+				while (fileOps.IsFileLocked(info))
 				{
 					tryer++;
 					if (tryer == 300)
@@ -127,7 +129,7 @@ namespace BuildTeamTool
 					}
 				}
 
-				if (!IsFileLocked(info))
+				if (!fileOps.IsFileLocked(info))
 				{
 					File.WriteAllText(file, sb.ToString());
 				}
@@ -142,33 +144,6 @@ namespace BuildTeamTool
 		public void UpdateStatusBar(string updateMessage)
 		{
 			DispatcherHelper.InvokeOnUI<string>(() => this.StatusText = updateMessage);
-		}
-
-		private bool IsFileLocked(FileInfo file)
-		{
-			FileStream stream = null;
-
-			try
-			{
-				if (File.Exists(file.FullName))
-				{
-					// An exclusive read open fails with IOException while another handle holds the
-					// file, and that is taken as locked. A missing file counts as unlocked.
-					stream = file.Open(FileMode.Open, FileAccess.Read, FileShare.None);
-				}
-			}
-			catch (IOException)
-			{
-				return true;
-			}
-			finally
-			{
-				if (stream != null)
-					stream.Close();
-			}
-
-			//file is not locked
-			return false;
 		}
 
 		#region AppendText
