@@ -776,7 +776,7 @@ namespace BuildTeamTool
         {
             Button senderButton = (Button)sender;
             // The report type is the last space-separated word of the button text. "Prebuild
-            // Report Text" gives "Text", and "Prebuild Report Bugstar" gives "Bugstar".
+            // Report Text" gives "Text", and "Prebuild Report Email" gives "Email".
             string[] curStrings = senderButton.Content.ToString().Split(new char[] { ' ' });
             string type = curStrings[curStrings.Length - 1];
 
@@ -1052,8 +1052,7 @@ namespace BuildTeamTool
         #region public Methods
         /// <summary>
         /// Each SyncResult lists one changelist per sync slot, with -1 meaning the slot was not
-        /// synced. Each value is written to the label at the position of its first occurrence in
-        /// the list.
+        /// synced. Each value is written to the label of its own slot.
         /// </summary>
         public void UpdateSyncLabels(List<KeyValuePair<SyncTarget, SyncResult>> ToUpdate)
         {
@@ -1062,26 +1061,24 @@ namespace BuildTeamTool
             {
                 List<int> curResults = pairEnumerator.Current.Value.Results;
 
-                System.Collections.Generic.IEnumerator<int> resultEnumerator = curResults.GetEnumerator();
-                while (resultEnumerator.MoveNext())
+                for (int slot = 0; slot < curResults.Count; slot++)
                 {
-                    int changeValue = resultEnumerator.Current;
+                    int changeValue = curResults[slot];
                     if (changeValue != -1)
                     {
                         if (pairEnumerator.Current.Value.Target == SyncTarget.Base)
                         {
-                            // IndexOf returns the position of the first equal value. For Results
-                            // [-1, 1200, -1], label 1 is set to "1200".
-                            this.syncTabLabels[curResults.IndexOf(changeValue)].Content = changeValue.ToString();
+                            // For Results [-1, 1200, -1], label 1 is set to "1200".
+                            this.syncTabLabels[slot].Content = changeValue.ToString();
 
                         }
                         else if (pairEnumerator.Current.Value.Target == SyncTarget.DLC)
                         {
-                            this.syncDLCTabLabels[curResults.IndexOf(changeValue)].Content = changeValue.ToString();
+                            this.syncDLCTabLabels[slot].Content = changeValue.ToString();
                         }
                         else if (pairEnumerator.Current.Value.Target == SyncTarget.TU)
                         {
-                            this.syncTUTabLabels[curResults.IndexOf(changeValue)].Content = changeValue.ToString();
+                            this.syncTUTabLabels[slot].Content = changeValue.ToString();
                         }
                     }
                 }
