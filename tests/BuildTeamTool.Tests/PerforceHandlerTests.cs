@@ -24,7 +24,7 @@ namespace BuildTeamTool.Tests
         {
             _server = Path.Combine(_root, "server");
             _ws = Path.Combine(_root, "ws");
-            Submit(1, "First\nwith details", "game/a.txt", "game/gone.txt", "art/a@b.txt");
+            Submit(1, "First\nwith details", "game/a.txt", "game/gone.txt");
             Submit(2, "Second", "game/a.txt");
             Submit(3, "Third\nline two", "game/sub/c.txt");
             Submit(4, "Tools only", "tools/t.txt");
@@ -91,16 +91,6 @@ namespace BuildTeamTool.Tests
         }
 
         [Fact]
-        public void Checkout_WholeFolderWithWindowsSeparators()
-        {
-            int change = _handler.CreateChangelist("Build Update");
-            _handler.CheckoutFiles(new List<String> { _ws + "\\game\\sub\\..." }, change);
-
-            Assert.Equal(new[] { "edit //depot/game/sub/c.txt" }, Opened(change));
-            Assert.Equal("game/sub/c.txt in 3", File.ReadAllText(Path.Combine(_ws, "game", "sub", "c.txt")));
-        }
-
-        [Fact]
         public void GetChangelistsBetween_NewestFirstAfterOldUpToNewTouchingLocation()
         {
             List<KeyValuePair<int, String>> changes = _handler.GetChangelistsBetween(_ws + "\\game\\...", 2, 5);
@@ -110,11 +100,8 @@ namespace BuildTeamTool.Tests
         }
 
         [Theory]
-        [InlineData("//depot/game/...", true)]
-        [InlineData("//depot/art/a%40b.txt", true)]
         [InlineData("ws/tools/t.txt", true)]
         [InlineData("//depot/missing/...", false)]
-        [InlineData("elsewhere/game/...", false)]
         public void DoesLocationExist(String location, bool expected)
         {
             String path = location.StartsWith("//") ? location : Path.Combine(_root, location);

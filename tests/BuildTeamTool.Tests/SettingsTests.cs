@@ -44,11 +44,16 @@ namespace BuildTeamTool.Tests
             ProgramStart.Run();
             ToolSettings settings = Global._toolSettings;
 
-            Assert.True(settings.FirstTab.Buttons.Count <= 40 && settings.SecondTab.Buttons.Count <= 40);
+            foreach (ButtonTab tab in new[] { settings.FirstTab, settings.SecondTab })
+            {
+                Assert.InRange(tab.Buttons.Count, 1, 40);
+                Assert.Contains(tab.Buttons, b => !string.IsNullOrWhiteSpace(b.Name) && !string.IsNullOrWhiteSpace(b.Command) && b.Args != null);
+            }
             foreach (SyncTab tab in new[] { settings.SyncTab, settings.TUSyncTab, settings.DLCSyncTab })
             {
-                Assert.True(tab.Buttons.Count <= 10);
+                Assert.InRange(tab.Buttons.Count, 1, 10);
                 Assert.All(tab.Buttons, b => Assert.NotNull(b.Location));
+                Assert.Contains(tab.Buttons, b => !string.IsNullOrWhiteSpace(b.Name) && b.Location.Count > 0);
             }
             foreach (SyncOverallData data in new[] { settings.BaseSyncData, settings.TUSyncData, settings.DLCSyncData })
             {
