@@ -130,6 +130,11 @@ namespace BuildTeamTool
         /// </summary>
         private string RunCompile(ICompilingObject item, string exe, string args, string logLocation, string flags)
         {
+            // Items after a stop are not started.
+            if (stopCompile)
+            {
+                return "User Cancelled Build";
+            }
             string logFile = Path.Combine(logLocation, item.processName + ".log");
             if (ow == null)
             {
