@@ -335,10 +335,11 @@ namespace BuildTeamTool
 
                         IList<Changelist> result = _curConnection.Repository.GetChangelists(options, locationFiles);
 
-                        // First() throws when no submitted change matches the specs.
-                        if (result.First().Id > syncedmax)
+                        // No submitted change may match the specs; the group then keeps its value.
+                        Changelist newest = result.FirstOrDefault();
+                        if (newest != null && newest.Id > syncedmax)
                         {
-                            syncedmax = result.First().Id;
+                            syncedmax = newest.Id;
                         }
                     }
                 }
@@ -367,7 +368,10 @@ namespace BuildTeamTool
         /// </summary>
         public void CancelSync()
         {
-            this.syncQueue.Clear();
+            lock (this.syncQueue)
+            {
+                this.syncQueue.Clear();
+            }
             GenerateUpdateDescription();
             
         }
@@ -378,7 +382,10 @@ namespace BuildTeamTool
         /// </summary>
         public void ShutdownSync()
         {
-            this.syncQueue.Clear();
+            lock (this.syncQueue)
+            {
+                this.syncQueue.Clear();
+            }
             this.SyncWorker.worker.CancelAsync();
 
             SyncItem abortItem = new SyncItem();
@@ -402,7 +409,15 @@ namespace BuildTeamTool
                 this.syncQueue.Add(toSync);
             }
 
-            if (SyncWorker.curStatus==WorkerStatus.IDLE)
+            // The status is checked and set under one lock, so a second request made before the
+            // worker runs waits in the queue instead of starting a second worker.
+            bool startWorker;
+            lock (SyncWorker)
+            {
+                startWorker = SyncWorker.curStatus == WorkerStatus.IDLE;
+                SyncWorker.curStatus = WorkerStatus.RUNNING;
+            }
+            if (startWorker)
             {
                 SyncWorker.worker = new BackgroundWorker();
                 // The connection is shared by every sync command in this run and is cleared when
@@ -556,8 +571,17 @@ namespace BuildTeamTool
                 _currentCmd = null;
                 SyncWorker.curStatus = WorkerStatus.RUNNING;
 
-                SyncItem curSync = syncQueue[0];
-                syncQueue.Remove(curSync);
+                SyncItem curSync;
+                // The queue can be cleared by a cancel between the count check and the take.
+                lock (syncQueue)
+                {
+                    if (syncQueue.Count == 0)
+                    {
+                        break;
+                    }
+                    curSync = syncQueue[0];
+                    syncQueue.Remove(curSync);
+                }
                 SyncResult curResult = new SyncResult();
                 curResult.Target = curSync.Target;
                 for (int i = 0; i < curSync.ToSync.Count; i++)
@@ -584,9 +608,7 @@ namespace BuildTeamTool
                     if (SyncWorker.worker.CancellationPending)
                     {
                         e.Cancel = true;
-                        // The result is also added again after the break, so a cancelled item
-                        // appears twice in the result queue.
-                        resultQueue.Add(curResult);
+                        // The result is added once, after the loop.
                         break;
                     }
                 }
@@ -664,8 +686,8 @@ namespace BuildTeamTool
         private void SetupChangelist()
         {
             // A new change is created when none was made yet, or when describe no longer finds the
-            // stored one because it was submitted or deleted.
-            if (HandlerChangelist == -1 || _perforce.Describe(new DescribeCmdOptions(DescribeChangelistCmdFlags.None, -1, -1), new List<int>() { HandlerChangelist }).Result.Count() == 0)
+            // stored one pending because it was submitted or deleted.
+            if (HandlerChangelist == -1 || _perforce.Describe(new DescribeCmdOptions(DescribeChangelistCmdFlags.None, -1, -1), new List<int>() { HandlerChangelist }).Result.Count(c => c.Pending) == 0)
             {
                 int newChangelist = Global._perforceHandler.CreateChangelist("Build Update");
                 HandlerChangelist = newChangelist;

@@ -118,6 +118,7 @@ namespace Perforce.P4
     {
         public int Id { get; internal set; }
         public String Description { get; internal set; }
+        public bool Pending { get; internal set; }
     }
 
     /// <summary>

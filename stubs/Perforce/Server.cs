@@ -386,11 +386,11 @@ namespace Perforce.P4
         }
 
         /// <summary>
-        /// The change while it is pending, or null.
+        /// A pending or submitted change by number, or null.
         /// </summary>
-        public Changelist GetPending(int change)
+        public Changelist FindChange(int change)
         {
-            return Numbers(Path.Combine(Root, "pending")).Contains(change) ? GetChange(change, true) : null;
+            return Numbers(Path.Combine(Root, "pending")).Concat(Numbers(Root)).Contains(change) ? GetChange(change, true) : null;
         }
 
         /// <summary>
@@ -399,7 +399,8 @@ namespace Perforce.P4
         public Changelist GetChange(int change, bool full)
         {
             String file = Path.Combine(Root, "pending", change + ".txt");
-            if (!File.Exists(file))
+            bool pending = File.Exists(file);
+            if (!pending)
             {
                 file = Path.Combine(Root, change + ".txt");
                 if (!File.Exists(file) && !Directory.Exists(Path.Combine(Root, change.ToString())))
@@ -408,7 +409,7 @@ namespace Perforce.P4
                 }
             }
             String text = File.Exists(file) ? File.ReadAllText(file).TrimEnd() : String.Empty;
-            return new Changelist { Id = change, Description = full ? text : text.Split('\n')[0].TrimEnd('\r') };
+            return new Changelist { Id = change, Description = full ? text : text.Split('\n')[0].TrimEnd('\r'), Pending = pending };
         }
         #endregion // Commands
     }

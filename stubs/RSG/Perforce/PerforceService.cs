@@ -95,12 +95,12 @@ namespace RSG.Editor.Controls.Perforce
         }
 
         /// <summary>
-        /// The listed changes that are pending; one no longer pending is left out.
+        /// The listed changes, pending or submitted; one that does not exist is left out.
         /// </summary>
         public PerforceResult<IList<Changelist>> Describe(DescribeCmdOptions options, List<int> changelists)
         {
-            IList<Changelist> pending = changelists.Select(_server.GetPending).Where(c => c != null).ToList();
-            return ToResult(new List<ServerMessage>(), pending);
+            IList<Changelist> found = changelists.Select(_server.FindChange).Where(c => c != null).ToList();
+            return ToResult(new List<ServerMessage>(), found);
         }
 
         /// <summary>
