@@ -261,6 +261,17 @@ namespace BuildTeamTool
             // Buttons are matched to settings entries by position. The settings may hold at most
             // 40 entries per button tab, the number of buttons declared in the XAML, or the
             // indexer throws. Buttons beyond the configured count keep their default visibility.
+            // A refresh first puts every button and sync label back as the XAML declares it, so
+            // entries filled in or removed since the last load show as on a fresh start.
+            foreach (IEnumerable<ContentControl> controls in new IEnumerable<ContentControl>[] { firstTabButtons, secondTabButtons, syncTabButtons, syncTUTabButtons, syncDLCTabButtons, syncNameLabels, syncTUNameLabels, syncDLCNameLabels, syncTabLabels, syncTUTabLabels, syncDLCTabLabels })
+            {
+                foreach (ContentControl control in controls)
+                {
+                    control.Content = null;
+                    control.Visibility = Visibility.Visible;
+                }
+            }
+
             for (int i = 0; i < Global._toolSettings.FirstTab.Buttons.Count; ++i)
             {
                 ButtonData loadData = Global._toolSettings.FirstTab.Buttons[i];
@@ -1022,7 +1033,7 @@ namespace BuildTeamTool
                             if (String.Equals(matchedItem.Name, addedItemName, StringComparison.OrdinalIgnoreCase))
                             {
                                 // search for any pre requisites:
-                                IEnumerable<string> curEnumerable = curItem.PreRequisiteNames?.Split(';');
+                                IEnumerable<string> curEnumerable = curItem.PreRequisiteNames?.Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
                                 if (curEnumerable != null && curEnumerable.Any())
                                 {
                                     // there are pre requisites to check if they are selected
