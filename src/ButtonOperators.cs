@@ -492,9 +492,8 @@ namespace BuildTeamTool
                 {
                     SyncButton syncbutton = Global._toolSettings.DLCSyncTab.Buttons[x];
                     // Only the DLC section leaves out a button named "tools", compared without
-                    // regard to case. The text report has no such filter. ToLower runs before the
-                    // null test, so a button with a null name throws here.
-                    if (syncbutton.Name.ToLower() != "tools" && !string.IsNullOrEmpty(syncbutton.Name) && Global._toolSettings.DLCSyncData.SyncDataNew.SyncDataList[x] != -1)
+                    // regard to case. The text report has no such filter.
+                    if (!string.IsNullOrEmpty(syncbutton.Name) && syncbutton.Name.ToLower() != "tools" && Global._toolSettings.DLCSyncData.SyncDataNew.SyncDataList[x] != -1)
                     {
                         SB.AppendLine("&nbsp;" + syncbutton.Name + ": " + Global._toolSettings.DLCSyncData.SyncDataNew.SyncDataList[x].ToString() + "<BR>");
                     }
@@ -815,13 +814,14 @@ namespace BuildTeamTool
                         if (match.Success)
                         {
                             BSID = match.Groups[2].Value;
-                            if (!string.IsNullOrEmpty(BSID))
+                            int bugNum;
+                            // A digit run too long for an int is no bug id and is skipped.
+                            if (!string.IsNullOrEmpty(BSID) && int.TryParse(BSID, out bugNum))
                             {
                                 // A bug is only reported when it is recorded as fixed by this same
                                 // changelist; a reference without that link returns null and is
-                                // dropped. int.Parse throws on a digit run too long for an int,
-                                // and nothing here catches it.
-                                Bug newBug = Global._bugstarHandler.BugIsMarkedAsFixedWithCl(int.Parse(BSID), kvp.Key);
+                                // dropped.
+                                Bug newBug = Global._bugstarHandler.BugIsMarkedAsFixedWithCl(bugNum, kvp.Key);
                                 if (newBug != null)
                                 {
                                     // The same bug can be reached from many changelists or
