@@ -28,6 +28,7 @@ namespace BuildTeamTool
 
 		private System.Timers.Timer time;
 		private string outputupdatetext;
+		private readonly object outputLock = new object();
 		private readonly FileOperators fileOps = new FileOperators();
 
 
@@ -77,7 +78,10 @@ namespace BuildTeamTool
 				{
 					this.time.Start();
 				}
-				this.outputupdatetext += stringToAppendToTextBox;
+				lock (this.outputLock)
+				{
+					this.outputupdatetext += stringToAppendToTextBox;
+				}
 				// Every chunk is also passed to CheckIfBuildSuccessfull as it arrives, not only
 				// when the batch is flushed.
 				this.compops.CheckIfBuildSuccessfull(stringToAppendToTextBox);
@@ -134,9 +138,9 @@ namespace BuildTeamTool
 					File.WriteAllText(file, sb.ToString());
 				}
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
-
+				Global._log.ErrorCtx("OutputWindow", "Could not write the log {0}: {1}", file, ex.Message);
 			}
 		}
 		#endregion
@@ -176,11 +180,14 @@ namespace BuildTeamTool
 			else
 			{
 				// The whole shared buffer is appended, whatever argument was passed, and is then
-				// reset. Text added by updatestring between those two steps can be lost.
-				this.AppendText(this.outputupdatetext, "white");
+				// reset, under the lock updatestring appends with, so no text is lost between.
+				lock (this.outputLock)
+				{
+					this.AppendText(this.outputupdatetext, "white");
 
-				Output_TextBox.ScrollToEnd();
-				this.outputupdatetext = "";
+					Output_TextBox.ScrollToEnd();
+					this.outputupdatetext = "";
+				}
 			}
 		}
 		#endregion
@@ -217,6 +224,9 @@ namespace BuildTeamTool
 		{
 			// Clearing the reference lets CompilerOperators see that no output window is open.
 			this.compops.ow = null;
+			// The timer is released with the window, so it neither fires on nor holds it.
+			this.time.Dispose();
+			this.time = null;
 		}
 	}
 }
