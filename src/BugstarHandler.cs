@@ -36,11 +36,11 @@ namespace BuildTeamTool
                     }
                 }
             }
-            catch (BugstarException)
+            catch (BugstarException ex)
             {
+                _log.ErrorCtx(CONTEXT, $"Retrieving bug {bugNum} failed: {ex.Message}");
             }
-            // A BugstarException is swallowed, so a lookup failure also returns null, the same as
-            // unresolved.
+            // A lookup failure is logged and also returns null, the same as unresolved.
             return null;
         }
 

@@ -73,8 +73,8 @@ namespace BuildTeamTool
                 curMessage += curFile + "\n";
                 i++;
                 // Only the first five file names are listed. For 8 files the message shows five
-                // and "... Plus 3 more".
-                if (i >= 5)
+                // and "... Plus 3 more"; for exactly five no such line is added.
+                if (i >= 5 && i < filesToNotify.Count)
                 {
                     curMessage += "... Plus " + (filesToNotify.Count - i).ToString() + " more\n";
                     break;
