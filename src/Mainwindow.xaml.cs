@@ -922,7 +922,7 @@ namespace BuildTeamTool
             List<string> labelNames = new List<string>();
             foreach (Label curLabel in syncNameLabels)
             {
-                labelNames.Add(curLabel.Content.ToString());
+                labelNames.Add(curLabel.Content?.ToString());
             }
 
             ManualSyncEditor manualSyncEditor = new ManualSyncEditor(SyncTarget.Base, labelNames);
@@ -934,7 +934,7 @@ namespace BuildTeamTool
             List<string> labelNames = new List<string>();
             foreach (Label curLabel in syncTUNameLabels)
             {
-                labelNames.Add(curLabel.Content.ToString());
+                labelNames.Add(curLabel.Content?.ToString());
             }
 
             ManualSyncEditor manualSyncEditor = new ManualSyncEditor(SyncTarget.TU, labelNames);
@@ -946,7 +946,7 @@ namespace BuildTeamTool
             List<string> labelNames = new List<string>();
             foreach (Label curLabel in syncDLCNameLabels)
             {
-                labelNames.Add(curLabel.Content.ToString());
+                labelNames.Add(curLabel.Content?.ToString());
             }
 
             ManualSyncEditor manualSyncEditor = new ManualSyncEditor(SyncTarget.DLC, labelNames);

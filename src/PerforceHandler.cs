@@ -513,7 +513,10 @@ namespace BuildTeamTool
 
         public void AddItemToSyncQueue(SyncItem newItem)
         {
-            this.syncQueue.Add(newItem);
+            lock (this.syncQueue)
+            {
+                this.syncQueue.Add(newItem);
+            }
             AppendUpdateDescription(newItem);
         }
 
@@ -639,15 +642,19 @@ namespace BuildTeamTool
                 }
             }
 
-            foreach (SyncItem item in this.syncQueue)
+            // Taken under the queue's lock, as a sync request can add to it meanwhile.
+            lock (this.syncQueue)
             {
-                foreach (List<string> itemList in item.ToSync)
+                foreach (SyncItem item in this.syncQueue)
                 {
-                    foreach (String curString in itemList)
+                    foreach (List<string> itemList in item.ToSync)
                     {
-                        if (!string.IsNullOrEmpty(curString))
+                        foreach (String curString in itemList)
                         {
-                            description = description + curString + "\n";
+                            if (!string.IsNullOrEmpty(curString))
+                            {
+                                description = description + curString + "\n";
+                            }
                         }
                     }
                 }
