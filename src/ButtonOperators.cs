@@ -94,12 +94,12 @@ namespace BuildTeamTool
                         SBText = this.PrebuildReportTextGenerator(buglist, isBase, isTU, isDLC);
                         // Report.txt in the exe folder is overwritten on each run and then opened
                         // with the default program for .txt files.
-                        string logdir = System.IO.Path.Combine(Global._utilities.CURRENTEXELOCATION, "Report.txt");
-                        using (var file = new StreamWriter(logdir))
+                        string reportFile = System.IO.Path.Combine(Global._utilities.CURRENTEXELOCATION, "Report.txt");
+                        using (var file = new StreamWriter(reportFile))
                         {
                             file.Write(SBText.ToString());
                         }
-                        System.Diagnostics.Process.Start(new ProcessStartInfo(logdir) { UseShellExecute = true });
+                        System.Diagnostics.Process.Start(new ProcessStartInfo(reportFile) { UseShellExecute = true });
                     }
                 }
                 else

@@ -626,9 +626,9 @@ namespace BuildTeamTool
         #region Compiler
         private void Button_Click_Compiler_Build(System.Object sender, System.Windows.RoutedEventArgs e)
         {
-            List<string> tool_PackHere_ItemNames = new List<string>();
-            List<string> tool_InMem_ItemNames = new List<string>();
-            List<string> tool_OnDisk_ItemNames = new List<string>();
+            List<string> firstColumnItemNames = new List<string>();
+            List<string> secondColumnItemNames = new List<string>();
+            List<string> thirdColumnItemNames = new List<string>();
 
             // Logs are backed up and cleared before the item lists are gathered, so they reflect
             // only this run.
@@ -636,22 +636,22 @@ namespace BuildTeamTool
 
             foreach (var items in Compile_FirstColumn.SelectedItems)
             {
-                tool_PackHere_ItemNames.Add(items.ToString());
+                firstColumnItemNames.Add(items.ToString());
             }
 
             foreach (var items in Compile_SecondColumn.SelectedItems)
             {
-                tool_InMem_ItemNames.Add(items.ToString());
+                secondColumnItemNames.Add(items.ToString());
             }
 
             foreach (var items in Compile_ThirdColumn.SelectedItems)
             {
-                tool_OnDisk_ItemNames.Add(items.ToString());
+                thirdColumnItemNames.Add(items.ToString());
             }
             List<ICompilingObject> CompileObjectList = new List<ICompilingObject>();
             // Items are resolved by display name from each of the three columns. Nothing starts if
             // no item resolves.
-            CompileObjectList = m_ButtonOperators.GetBuildItems(tool_PackHere_ItemNames, tool_InMem_ItemNames, tool_OnDisk_ItemNames);
+            CompileObjectList = m_ButtonOperators.GetBuildItems(firstColumnItemNames, secondColumnItemNames, thirdColumnItemNames);
 
             if (CompileObjectList.Count > 0)
             {
@@ -666,28 +666,28 @@ namespace BuildTeamTool
 
         private void Button_Click_Compiler_ReBuild(System.Object sender, System.Windows.RoutedEventArgs e)
         {
-            List<string> tool_PackHere_ItemNames = new List<string>();
-            List<string> tool_InMem_ItemNames = new List<string>();
-            List<string> tool_OnDisk_ItemNames = new List<string>();
+            List<string> firstColumnItemNames = new List<string>();
+            List<string> secondColumnItemNames = new List<string>();
+            List<string> thirdColumnItemNames = new List<string>();
 
             m_ButtonOperators.BackupThenClearBuildLogs();
 
             foreach (var items in Compile_FirstColumn.SelectedItems)
             {
-                tool_PackHere_ItemNames.Add(items.ToString());
+                firstColumnItemNames.Add(items.ToString());
             }
 
             foreach (var items in Compile_SecondColumn.SelectedItems)
             {
-                tool_InMem_ItemNames.Add(items.ToString());
+                secondColumnItemNames.Add(items.ToString());
             }
 
             foreach (var items in Compile_ThirdColumn.SelectedItems)
             {
-                tool_OnDisk_ItemNames.Add(items.ToString());
+                thirdColumnItemNames.Add(items.ToString());
             }
             List<ICompilingObject> CompileObjectList = new List<ICompilingObject>();
-            CompileObjectList = m_ButtonOperators.GetBuildItems(tool_PackHere_ItemNames, tool_InMem_ItemNames, tool_OnDisk_ItemNames);
+            CompileObjectList = m_ButtonOperators.GetBuildItems(firstColumnItemNames, secondColumnItemNames, thirdColumnItemNames);
 
             if (CompileObjectList.Count > 0)
             {
@@ -709,21 +709,21 @@ namespace BuildTeamTool
 
         private void FirstTabButtonClicked(object sender, RoutedEventArgs e)
         {
-            Button senderNameLabel = (Button)sender;
+            Button senderButton = (Button)sender;
 
             int index = -1;
             ButtonTab senderParsedTab = Global._toolSettings.FirstTab;
 
             // Handles both button tabs: the tab is found from which list holds the clicked button,
             // and the index selects the matching settings entry.
-            if (firstTabButtons.IndexOf(senderNameLabel) >= 0)
+            if (firstTabButtons.IndexOf(senderButton) >= 0)
             {
-                index = firstTabButtons.IndexOf(senderNameLabel);
+                index = firstTabButtons.IndexOf(senderButton);
                 senderParsedTab = Global._toolSettings.FirstTab;
             }
-            else if (secondTabButtons.IndexOf(senderNameLabel) >= 0)
+            else if (secondTabButtons.IndexOf(senderButton) >= 0)
             {
-                index = secondTabButtons.IndexOf(senderNameLabel);
+                index = secondTabButtons.IndexOf(senderButton);
                 senderParsedTab = Global._toolSettings.SecondTab;
             }
 

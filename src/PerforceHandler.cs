@@ -104,12 +104,12 @@ namespace BuildTeamTool
         public int CreateChangelist(string Description)
         {
             _log.MessageCtx(CONTEXT, "Creating new changelist with description {0}", Description);
-            PerforceResult<int> CreateChangelist = _perforce.CreatePendingChangelist(Description);
+            PerforceResult<int> createResult = _perforce.CreatePendingChangelist(Description);
 
-            if (CreateChangelist.Success)
+            if (createResult.Success)
             {
-                _log.MessageCtx(CONTEXT, "Changelist Creation Successfully CL: {0}", CreateChangelist.Result);
-                return CreateChangelist.Result;
+                _log.MessageCtx(CONTEXT, "Changelist Creation Successfully CL: {0}", createResult.Result);
+                return createResult.Result;
             }
             else
             {
@@ -127,13 +127,13 @@ namespace BuildTeamTool
 
             // Pulls the file path out of each message with this error code by keeping the text
             // before "- can't change".
-            string[] failedReconcile = ret.Messages
+            string[] failedEdits = ret.Messages
                 .Where(e => e.ErrorCode == 301996322)
                 .Select(e => e.Message.Split(new[] { "- can't change" }, StringSplitOptions.None).First().Trim())
                 .ToArray();
 
             //We failed to edit some files. See if they are deleted in which case open them for edit again.
-            FileMetaData[] InvalidFileData = _perforce.Fstat(failedReconcile);
+            FileMetaData[] InvalidFileData = _perforce.Fstat(failedEdits);
 
             // When the first edit rejected files that are marked for delete, they are passed to a
             // second, separate "edit" command on a new connection.
