@@ -60,22 +60,19 @@ namespace BuildTeamTool
         public void GeneratePrebuildReport(bool isBase, bool isTU, bool isDLC, List<string> additionalCLs, string type) 
         {
             UpdateStatusBar("Generating Bugstar Report");     
-            List<Bug> buglist = new List<Bug>();
-            StringBuilder SBEmail = new StringBuilder();
-            StringBuilder SBText = new StringBuilder();
-            buglist = GetBugInformationFromPerforceCLReferences(isBase, isTU, isDLC, additionalCLs);
+            List<Bug> buglist = GetBugInformationFromPerforceCLReferences(isBase, isTU, isDLC, additionalCLs);
             if (buglist != null)
             {
                 if (buglist.Count > 0)
                 {
                     if (type == "Email")
                     {
-                        SBEmail = this.PrebuildReportEmailGenerator(buglist, isBase, isTU, isDLC);
+                        StringBuilder SBEmail = this.PrebuildReportEmailGenerator(buglist, isBase, isTU, isDLC);
                         Microsoft.Office.Interop.Outlook.Application Outlook = new Microsoft.Office.Interop.Outlook.Application();
                         Microsoft.Office.Interop.Outlook.MailItem oMsg = (Microsoft.Office.Interop.Outlook.MailItem)Outlook.CreateItem(Microsoft.Office.Interop.Outlook.OlItemType.olMailItem);
                         oMsg.To = "prebuild-list@studio.example";
                         // The subject holds only the local time of day as hours and minutes.
-                        oMsg.Subject = "Prebuild Updated - " + DateTime.Now.TimeOfDay.ToString(@"hh\:mm"); ;
+                        oMsg.Subject = "Prebuild Updated - " + DateTime.Now.TimeOfDay.ToString(@"hh\:mm");
                         oMsg.BodyFormat = Microsoft.Office.Interop.Outlook.OlBodyFormat.olFormatHTML;
                         oMsg.HTMLBody = SBEmail.ToString();
                         try
@@ -91,7 +88,7 @@ namespace BuildTeamTool
                     }
                     if (type == "Text")
                     {
-                        SBText = this.PrebuildReportTextGenerator(buglist, isBase, isTU, isDLC);
+                        StringBuilder SBText = this.PrebuildReportTextGenerator(buglist, isBase, isTU, isDLC);
                         // Report.txt in the exe folder is overwritten on each run and then opened
                         // with the default program for .txt files.
                         string reportFile = System.IO.Path.Combine(Global._utilities.CURRENTEXELOCATION, "Report.txt");
@@ -185,8 +182,6 @@ namespace BuildTeamTool
         /// </summary>
         public bool CompileListOfShadersAndExes(string Flag, List<ICompilingObject> CompilerList)
         {
-            bool shaderBuild = false;
-
             string LogLocation = System.IO.Path.Combine(Global._utilities.CURRENTEXELOCATION, "LogFolder");
             if (!Directory.Exists(LogLocation))
             {
@@ -241,8 +236,7 @@ namespace BuildTeamTool
             DisplayBuildErrors(this.listOfErrors, LogLocation);
             EnableBuildButtons();
 
-            // shaderBuild is never set, so this always returns false.
-            return shaderBuild;
+            return false;
         }
 
         public void SetStopCompile(bool stopCompile)
@@ -308,7 +302,7 @@ namespace BuildTeamTool
                 {
                     DispatcherHelper.InvokeOnUI(
                         () =>
-                        ShowErrorWindow(errorList.First().ToString(), logDirectory));
+                        ShowErrorWindow(errorList.First(), logDirectory));
                 }
             }
             else if (errorList.Count >= 1)
@@ -399,7 +393,7 @@ namespace BuildTeamTool
             // errors and a reconcile path is set.
             if (HasBuiltShaders && ErrorList.Count == 0 && !string.IsNullOrWhiteSpace(Global._toolSettings.CompilerTab.Configuration.ShaderReconcilePath))
             {
-                Global._perforceHandler.ReconcileShaders(new List<string>((new string[] { Global._utilities.SubstituteVariables(Global._toolSettings.CompilerTab.Configuration.ShaderReconcilePath) })));
+                Global._perforceHandler.ReconcileShaders(new List<string> { Global._utilities.SubstituteVariables(Global._toolSettings.CompilerTab.Configuration.ShaderReconcilePath) });
             }
 
             return ErrorList;

@@ -648,10 +648,9 @@ namespace BuildTeamTool
             {
                 thirdColumnItemNames.Add(items.ToString());
             }
-            List<ICompilingObject> CompileObjectList = new List<ICompilingObject>();
             // Items are resolved by display name from each of the three columns. Nothing starts if
             // no item resolves.
-            CompileObjectList = m_ButtonOperators.GetBuildItems(firstColumnItemNames, secondColumnItemNames, thirdColumnItemNames);
+            List<ICompilingObject> CompileObjectList = m_ButtonOperators.GetBuildItems(firstColumnItemNames, secondColumnItemNames, thirdColumnItemNames);
 
             if (CompileObjectList.Count > 0)
             {
@@ -660,7 +659,7 @@ namespace BuildTeamTool
                 Compiler_Build.IsEnabled = false;
                 Compiler_RebuildThenBuildBuild.IsEnabled = false;
                 // The mode string passed here is "build"; the Rebuild handler passes "rebuild".
-                Task<bool> CompileShadersTask = Task.Run(() => m_ButtonOperators.CompileListOfShadersAndExes("build", CompileObjectList));
+                Task.Run(() => m_ButtonOperators.CompileListOfShadersAndExes("build", CompileObjectList));
             }
         }
 
@@ -686,14 +685,13 @@ namespace BuildTeamTool
             {
                 thirdColumnItemNames.Add(items.ToString());
             }
-            List<ICompilingObject> CompileObjectList = new List<ICompilingObject>();
-            CompileObjectList = m_ButtonOperators.GetBuildItems(firstColumnItemNames, secondColumnItemNames, thirdColumnItemNames);
+            List<ICompilingObject> CompileObjectList = m_ButtonOperators.GetBuildItems(firstColumnItemNames, secondColumnItemNames, thirdColumnItemNames);
 
             if (CompileObjectList.Count > 0)
             {
                 Compiler_Build.IsEnabled = false;
                 Compiler_RebuildThenBuildBuild.IsEnabled = false;
-                Task<bool> CompileShadersTask = Task.Run(() => m_ButtonOperators.CompileListOfShadersAndExes("rebuild", CompileObjectList));
+                Task.Run(() => m_ButtonOperators.CompileListOfShadersAndExes("rebuild", CompileObjectList));
             }
         }
 
