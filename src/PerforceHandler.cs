@@ -167,7 +167,7 @@ namespace BuildTeamTool
                                                     1,
                                                     null, null, null);
 
-            if (_perforce.Fstat(metaDataOptions, new List<string>() { location }.ToArray()).Count() > 0)
+            if (_perforce.Fstat(metaDataOptions, new[] { location }).Count() > 0)
             {
                 return true;
             }
@@ -188,7 +188,7 @@ namespace BuildTeamTool
             P4CommandResult syncCMDresult = null;
             try
             {
-                P4Command syncCMD = new P4Command(_curConnection.Connection, "sync", true, new List<string>() { "-f", file }.ToArray());
+                P4Command syncCMD = new P4Command(_curConnection.Connection, "sync", true, new[] { "-f", file });
                 // Kept so ShutdownSync can cancel the command while it is running.
                 _currentCmd = syncCMD;
                 syncCMDresult = syncCMD.Run();
@@ -327,10 +327,8 @@ namespace BuildTeamTool
                     if (PrintOutput.Count == 0 && !(SyncWorker.worker.CancellationPending))
                     {
 
-                        // This value is replaced on the next line; what remains is the single
-                        // newest submitted change, limited to this group's file specs.
-                        ChangesCmdOptions options = new ChangesCmdOptions(ChangesCmdFlags.None, _perforce.CreateConnection().P4.ClientName, 1, ChangeListStatus.None, _perforce.CreateConnection().P4.Username, 0);
-                        options = new ChangesCmdOptions(ChangesCmdFlags.None, null, 1, ChangeListStatus.Submitted, null, 0);
+                        // The single newest submitted change, limited to this group's file specs.
+                        ChangesCmdOptions options = new ChangesCmdOptions(ChangesCmdFlags.None, null, 1, ChangeListStatus.Submitted, null, 0);
 
 
                         IList<Changelist> result = _curConnection.Repository.GetChangelists(options, locationFiles);
@@ -482,8 +480,7 @@ namespace BuildTeamTool
 
             FileSpec fileSpec = new FileSpec(new DepotPath(depotLocation), vr);
 
-            FileSpec[] fileArray = new List<FileSpec> { fileSpec }.ToArray();
-            return _perforce.CreateConnection().P4.Repository.GetChangelists(options, fileArray);
+            return _perforce.CreateConnection().P4.Repository.GetChangelists(options, new[] { fileSpec });
         }
 
         /// <summary>

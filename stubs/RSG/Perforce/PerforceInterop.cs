@@ -71,7 +71,7 @@ namespace RSG.Interop.Perforce
     }
 
     /// <summary>
-    /// A connection to the server with its repository, workspace (P4CLIENT) and user (P4USER).
+    /// A connection to the server with its repository.
     /// </summary>
     public class P4
     {
@@ -79,14 +79,10 @@ namespace RSG.Interop.Perforce
         {
             Connection = new Connection(server);
             Repository = new Repository(Connection);
-            ClientName = server.Client;
-            Username = server.User;
         }
 
         public Connection Connection { get; private set; }
         public Repository Repository { get; private set; }
-        public String ClientName { get; private set; }
-        public String Username { get; private set; }
 
         /// <summary>
         /// Runs a command by name ("sync" or "edit") on this connection.
