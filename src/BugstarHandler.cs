@@ -1,7 +1,5 @@
 using RSG.Base.Logging;
 using RSG.Interop.Bugstar;
-using RSG.Interop.Bugstar.Organisation;
-using System.Collections.Generic;
 
 namespace BuildTeamTool
 {
@@ -21,12 +19,12 @@ namespace BuildTeamTool
         /// Returns the bug only when it is RESOLVED and lists this changelist; otherwise returns
         /// null.
         /// </summary>
-        public RSG.Interop.Bugstar.Bug BugIsMarkedAsFixedWithCl(int bugNum, int changelist)
+        public Bug BugIsMarkedAsFixedWithCl(int bugNum, int changelist)
         {
             _log.MessageCtx(CONTEXT,$"Retrieving bug details for bug {bugNum}");
             try
             {
-                RSG.Interop.Bugstar.Bug currentBug = GetBugDetails(bugNum);
+                Bug currentBug = GetBugDetails(bugNum);
                 if (currentBug.State == BugState.RESOLVED)
                 {
                     _log.MessageCtx(CONTEXT, $"{bugNum} is marked resolved");
@@ -46,9 +44,8 @@ namespace BuildTeamTool
 
         private Bug GetBugDetails(int bugNum)
         {
-            Dictionary<uint, Project> dictionary = null;
             // No project dictionary is passed; the bug is looked up by number alone.
-            return _bugstar.GetBugById((uint)bugNum, dictionary);
+            return _bugstar.GetBugById((uint)bugNum, null);
         }
     }
 }

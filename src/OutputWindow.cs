@@ -195,17 +195,9 @@ namespace BuildTeamTool
 		#region UpdateStringAsChunkofText
 		public async void UpdateStringAsChunkofText(object source, System.Timers.ElapsedEventArgs e)
 		{
-			// Both branches do the same thing, so visibility does not affect the flush.
 			if (this.outputupdatetext != "" && window_closing == false)
 			{
-				if (this.IsVisible)
-				{
-					await Task.Run(() => updateText(this.outputupdatetext));
-				}
-				else
-				{
-					await Task.Run(() => updateText(this.outputupdatetext));
-				}
+				await Task.Run(() => updateText(this.outputupdatetext));
 			}
 		}
 		#endregion

@@ -322,9 +322,8 @@ namespace BuildTeamTool
         /// </summary>
         public static ToolSettings ParseXml()
         {
-            // This instance is discarded; a missing file or bad XML throws instead of returning
-            // defaults.
-            ToolSettings ret = new ToolSettings();
+            // A missing file or bad XML throws instead of returning defaults.
+            ToolSettings ret;
             XmlSerializer xmlReadSerializer = new XmlSerializer(typeof(ToolSettings));
             using (XmlReader reader = XmlReader.Create(fileLocation))
             {
