@@ -67,7 +67,8 @@ namespace BuildTeamTool
 
     /// <summary>
     /// Runs syncs and checkouts on background workers. The sync queue and the result queue are
-    /// plain lists shared between the UI thread and the worker without locking.
+    /// plain lists shared between the UI thread and the worker; the worker, AddItemToSyncQueue and
+    /// the cancels take the sync queue under its lock.
     /// </summary>
     public class PerforceHandler
     {

@@ -42,9 +42,7 @@ namespace BuildTeamTool
 
         public void CloseDownWindow(object source)
         {
-            // resultQueue.Count >= 0 is always true, so only an empty syncQueue controls the
-            // close.
-            if (Global._perforceHandler.syncQueue.Count == 0 && Global._perforceHandler.resultQueue.Count >= 0)
+            if (Global._perforceHandler.syncQueue.Count == 0)
             {
                 if (!this.Dispatcher.CheckAccess())
                 {
