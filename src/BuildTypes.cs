@@ -21,7 +21,7 @@ namespace BuildTeamTool
     /// <summary>
     /// Refreshes the current change and branch display.
     /// </summary>
-    internal delegate void UpdateCurrentCLBranchDelagate();
+    internal delegate void UpdateCurrentCLBranchDelegate();
 
     internal delegate void UpdateTextBoxCallbackDelegate(String stringToAppend);
 

@@ -450,28 +450,28 @@ namespace BuildTeamTool
             FirstTab.Header = Global._toolSettings.FirstTab.Name;
             SecondTab.Header = Global._toolSettings.SecondTab.Name;
 
-            SetTabVisiblity(this.FirstTab, Global._toolSettings.FirstTab.TabVisibility);
-            SetTabVisiblity(this.SecondTab, Global._toolSettings.SecondTab.TabVisibility);
-            SetTabVisiblity(this.CheckoutTab, Global._toolSettings.CheckoutTab.TabVisibility);
-            SetTabVisiblity(this.TUCheckoutTab, Global._toolSettings.TUCheckoutTab.TabVisibility);
-            SetTabVisiblity(this.SyncTab, Global._toolSettings.SyncTab.TabVisibility);
-            SetTabVisiblity(this.TUSyncTab, Global._toolSettings.TUSyncTab.TabVisibility);
-            SetTabVisiblity(this.DLCSyncTab, Global._toolSettings.DLCSyncTab.TabVisibility);
-            SetTabVisiblity(this.CompilerTab, Global._toolSettings.CompilerTab.TabVisibility);
+            SetTabVisibility(this.FirstTab, Global._toolSettings.FirstTab.TabVisibility);
+            SetTabVisibility(this.SecondTab, Global._toolSettings.SecondTab.TabVisibility);
+            SetTabVisibility(this.CheckoutTab, Global._toolSettings.CheckoutTab.TabVisibility);
+            SetTabVisibility(this.TUCheckoutTab, Global._toolSettings.TUCheckoutTab.TabVisibility);
+            SetTabVisibility(this.SyncTab, Global._toolSettings.SyncTab.TabVisibility);
+            SetTabVisibility(this.TUSyncTab, Global._toolSettings.TUSyncTab.TabVisibility);
+            SetTabVisibility(this.DLCSyncTab, Global._toolSettings.DLCSyncTab.TabVisibility);
+            SetTabVisibility(this.CompilerTab, Global._toolSettings.CompilerTab.TabVisibility);
 
         }
 
-        private void SetTabVisiblity(System.Windows.Controls.TabItem curItem, TabVisibility curVisiblity)
+        private void SetTabVisibility(System.Windows.Controls.TabItem curItem, TabVisibility curVisibility)
         {
             // Any TabVisibility value other than HIDDEN or VISIBLE leaves the tab's visibility
             // unchanged.
-            if (curVisiblity == TabVisibility.HIDDEN)
+            if (curVisibility == TabVisibility.HIDDEN)
             {
                 // Collapsed, unlike Hidden, also removes the tab header from the strip.
                 curItem.Visibility = Visibility.Collapsed;
             }
 
-            if (curVisiblity == TabVisibility.VISIBLE)
+            if (curVisibility == TabVisibility.VISIBLE)
             {
                 curItem.Visibility = Visibility.Visible;
             }

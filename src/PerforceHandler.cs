@@ -81,8 +81,8 @@ namespace BuildTeamTool
 
         private readonly string CONTEXT = "PerforceHandler";
 
-        private readonly PeforceWorker SyncWorker = new PeforceWorker();
-        private readonly PeforceWorker CheckoutWorker = new PeforceWorker();
+        private readonly PerforceWorker SyncWorker = new PerforceWorker();
+        private readonly PerforceWorker CheckoutWorker = new PerforceWorker();
 
         public List<SyncItem> syncQueue = new List<SyncItem>();
         public List<SyncResult> resultQueue = new List<SyncResult>();
@@ -704,13 +704,13 @@ namespace BuildTeamTool
     /// Holds one background worker and its state. curStatus goes back to IDLE only in the
     /// completion handler.
     /// </summary>
-    public class PeforceWorker
+    public class PerforceWorker
     {
         public bool complete { get; set; }
         public WorkerStatus curStatus { get; set; }
         public BackgroundWorker worker { get; set; }
 
-        public PeforceWorker()
+        public PerforceWorker()
         {
             complete = false;
             curStatus = WorkerStatus.IDLE;
